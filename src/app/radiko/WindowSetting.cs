@@ -1,0 +1,79 @@
+using System.ComponentModel;
+using System.Windows;
+using System.Xml.Serialization;
+
+namespace jp.torlatix.app.radiko {
+	/// <summary>
+	/// Each property is written as an attribute of the WindowSetting element.
+	/// </summary>
+	[XmlRootAttribute("WindowSetting")]
+	public class WindowSetting : INotifyPropertyChanged {
+
+		#region プロパティ
+		[XmlAttribute]
+		public double Left {
+			get { return this._Left; }
+			set { this._Left = value; OnPropertyChanged("Left"); }
+		}
+		/// <summary>
+		/// NaN means no saved value. A WPF window given NaN for Left, Top, Width or Height keeps
+		/// its default placement or size.
+		/// </summary>
+		[XmlIgnore]
+		private double _Left = double.NaN;
+
+		[XmlAttribute]
+		public double Top {
+			get { return this._Top; }
+			set { this._Top = value; OnPropertyChanged("Top"); }
+		}
+		[XmlIgnore]
+		private double _Top = double.NaN;
+
+		[XmlAttribute]
+		public double Width {
+			get { return this._Width; }
+			set { this._Width = value; OnPropertyChanged("Width"); }
+		}
+		[XmlIgnore]
+		private double _Width = double.NaN;
+
+		[XmlAttribute]
+		public double Height {
+			get { return this._Height; }
+			set { this._Height = value; OnPropertyChanged("Height"); }
+		}
+		[XmlIgnore]
+		private double _Height = double.NaN;
+
+		[XmlAttribute]
+		public SizeToContent SizeToContent {
+			get { return this._SizeToContent; }
+			set { this._SizeToContent = value; OnPropertyChanged("SizeToContent"); }
+		}
+		/// <summary>
+		/// Until a saved value is loaded, the window sizes itself to its content.
+		/// </summary>
+		[XmlIgnore]
+		private SizeToContent _SizeToContent = SizeToContent.WidthAndHeight;
+
+		[XmlAttribute]
+		public WindowState WindowState {
+			get { return this._WindowState; }
+			set { this._WindowState = value; OnPropertyChanged("WindowState"); }
+		}
+		[XmlIgnore]
+		private WindowState _WindowState = WindowState.Normal; 
+		#endregion
+
+		#region イベント
+
+		public event PropertyChangedEventHandler PropertyChanged;
+
+		private void OnPropertyChanged(string propertyName) {
+			if(PropertyChanged != null) { PropertyChanged(this, new PropertyChangedEventArgs(propertyName)); }
+		}
+		#endregion
+
+	}
+}
