@@ -8,7 +8,6 @@ using System.Windows.Input;
 using System.Windows.Media;
 
 using jp.torlatix.app.radiko.epg;
-using jp.torlatix.system.notification;
 using jp.torlatix.ex;
 
 namespace jp.torlatix.app.radiko
@@ -21,6 +20,7 @@ namespace jp.torlatix.app.radiko
         public EPGWindow()
         {
             this.InitializeComponent();
+            RadikoManager.Instance.EPGWindowSetting.bind(this);
 
             // 終了時に設定をセーブ
             this.Closed += (sender, e) =>

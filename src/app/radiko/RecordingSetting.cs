@@ -1,7 +1,6 @@
 using System;
 using System.Linq.Expressions;
 using jp.torlatix.setting;
-using jp.torlatix.peer.radiko;
 
 using System.ComponentModel;
 using System.Xml.Serialization;

@@ -29,6 +29,7 @@ namespace jp.torlatix.app.radiko {
 
 		public TorlatixRadikoWindow() {
 			InitializeComponent();
+			RadikoManager.Instance.TorlatixRadikoWindowSetting.bind(this);
 
 			initializeBinding();
 
@@ -300,19 +301,7 @@ namespace jp.torlatix.app.radiko {
 			window.SettingObject = RadikoManager.Instance.clone();
 			window.Definition = jp.torlatix.app.radiko.Properties.Resources.SettingTree;
 
-			string[] win_value = new string[] { "Width", "Height", "Top", "Left", "SizeToContent", "WindowState" };
-			DependencyProperty[] win = new DependencyProperty[] { Window.WidthProperty, Window.HeightProperty, Window.TopProperty, Window.LeftProperty, Window.SizeToContentProperty, Window.WindowStateProperty };
-			// The two arrays are paired by index, so their order has to match; index 5 is
-			// WindowState, the only one with a validation rule.
-			for (int i = 0;  i < win_value.Length; i++) {
-				Binding b = new Binding(win_value[i]);
-				b.Source = RadikoManager.Instance.SettingWindowSetting;
-				b.Mode = BindingMode.TwoWay;
-				if (i == 5) {
-					b.ValidationRules.Add(new WindowStateValidationRule());
-				}
-				window.SetBinding(win[i], b);
-			}
+			RadikoManager.Instance.SettingWindowSetting.bind(window);
 
 			window.SettingCommited += delegate(object s) {
 				RadikoManager.Instance.merge((RadikoManager)window.SettingObject);

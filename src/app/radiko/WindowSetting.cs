@@ -1,6 +1,8 @@
 using System.ComponentModel;
 using System.Windows;
+using System.Windows.Data;
 using System.Xml.Serialization;
+using jp.torlatix.ui.validator;
 
 namespace jp.torlatix.app.radiko {
 	/// <summary>
@@ -65,6 +67,26 @@ namespace jp.torlatix.app.radiko {
 		[XmlIgnore]
 		private WindowState _WindowState = WindowState.Normal; 
 		#endregion
+
+		/// <summary>
+		/// Binds the window's Width, Height, Top, Left, SizeToContent and WindowState two-way to
+		/// this setting.
+		/// </summary>
+		public void bind(Window window) {
+			string[] win_value = new string[] { "Width", "Height", "Top", "Left", "SizeToContent", "WindowState" };
+			DependencyProperty[] win = new DependencyProperty[] { Window.WidthProperty, Window.HeightProperty, Window.TopProperty, Window.LeftProperty, Window.SizeToContentProperty, Window.WindowStateProperty };
+			// The two arrays are paired by index, so their order has to match; index 5 is
+			// WindowState, the only one with a validation rule.
+			for (int i = 0;  i < win_value.Length; i++) {
+				Binding b = new Binding(win_value[i]);
+				b.Source = this;
+				b.Mode = BindingMode.TwoWay;
+				if (i == 5) {
+					b.ValidationRules.Add(new WindowStateValidationRule());
+				}
+				window.SetBinding(win[i], b);
+			}
+		}
 
 		#region イベント
 
