@@ -56,6 +56,15 @@ namespace RadikoTests
     }
 
     [Fact]
+    public void ReservationSettingClonesAKeywordThatHasNoTextYet()
+    {
+      var setting = new ReservationSetting();
+      setting.KeywordList.Add(new ReservationKeyword() { Name = "新しい予約キーワード", isTargetTitle = true });
+      var copy = Assert.Single(setting.clone().KeywordList);
+      Assert.False(copy.isMatch(new ProgramLine() { ProgramTitle = "番組" }));
+    }
+
+    [Fact]
     public void ListenReservationArmsATimerOnlyForAProgramYetToCome()
     {
       var manager = Manager;

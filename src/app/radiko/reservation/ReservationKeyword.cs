@@ -38,7 +38,7 @@ namespace jp.torlatix.app.radiko.reservation
         RaisePropertyChanged("Keyword");
       }
     }
-    string _Keyword;
+    string _Keyword = "";
 
     string[] KeywordParts = new string[] {};
     static string[] KeywordSpliters = new string[] { " ", "\t", "　" };
