@@ -96,7 +96,8 @@ namespace RadikoTests
       for (var i = 0; i < 100; i++)
       {
         var stat = "/proc/" + pid + "/stat";
-        if (!File.Exists(stat) || File.ReadAllText(stat).Split(") ")[1].StartsWith("Z")) { return true; }
+        try { if (File.ReadAllText(stat).Split(") ")[1].StartsWith("Z")) { return true; } }
+        catch (IOException) { return true; }
         Thread.Sleep(50);
       }
       return false;
