@@ -53,6 +53,7 @@ namespace RadikoTests
       Assert.True(new ReservationKeyword() { Keyword = "ジャズ\t山田 名曲", isTargetTitle = true, isTargetPerformer = true, isTargetDescription = true }.isMatch(line));
       Assert.False(new ReservationKeyword() { Keyword = "山田", isTargetTitle = true, isTargetDescription = true }.isMatch(line));
       Assert.False(new ReservationKeyword() { Keyword = " 　", isTargetTitle = true }.isMatch(line));
+      Assert.False(new ReservationKeyword() { Keyword = null, isTargetTitle = true }.isMatch(line));
     }
 
     [Fact]

@@ -45,9 +45,12 @@ namespace jp.torlatix.app.radiko
       // 終了時にファイルに保存する処理を追加
       mainWindow.Closed += (p, h) => {
         //ウィンドウの終了メソッド
-        EXMLSerializer.saveXML(RadikoManager.Instance.RadikoFirstFile, RadikoManager.Instance.RadikoFirst);
-        // The tomorrow guide may be null when its file was never written, so it is saved only when
-        // present.
+        // Either guide may be null, today's when the first start's download failed and tomorrow's
+        // when its file was never written, so each is saved only when present.
+        if (RadikoManager.Instance.RadikoFirst != null)
+        {
+          EXMLSerializer.saveXML(RadikoManager.Instance.RadikoFirstFile, RadikoManager.Instance.RadikoFirst);
+        }
         if (RadikoManager.Instance.RadikoSecond != null)
         {
           EXMLSerializer.saveXML(RadikoManager.Instance.RadikoSecondFile, RadikoManager.Instance.RadikoSecond);
@@ -102,8 +105,8 @@ namespace jp.torlatix.app.radiko
           req.UserAgent = RadikoManager.Instance.UserAgent;
           req.Timeout = 10000;
           req.AutomaticDecompression = DecompressionMethods.GZip;
-          var st = req.GetResponse().GetResponseStream();
-          var allThat = new StreamReader(st).ReadToEnd();
+          var allThat = "";
+          using (var st = req.GetResponse().GetResponseStream()) { allThat = new StreamReader(st).ReadToEnd(); }
           // IndexOf returns -1 when no quote is found, so firstIndex becomes 0 and the second
           // search starts from the beginning of the text.
           var firstIndex = (allThat.IndexOf(AreaCodeSplitter) + 1);
@@ -138,8 +141,8 @@ namespace jp.torlatix.app.radiko
           req.UserAgent = RadikoManager.Instance.UserAgent;
           req.Timeout = 10000;
           req.AutomaticDecompression = DecompressionMethods.GZip;
-          var st = req.GetResponse().GetResponseStream();
-          var radiko = (Radiko)EXMLSerializer.loadXML(st, typeof(Radiko));
+          Radiko radiko;
+          using (var st = req.GetResponse().GetResponseStream()) { radiko = (Radiko)EXMLSerializer.loadXML(st, typeof(Radiko)); }
           EXMLSerializer.saveXML(epgFileFirst, radiko);
           isAnyGetFromInternetDone = true;
         }
@@ -229,6 +232,8 @@ namespace jp.torlatix.app.radiko
       int ttl;
       bool isFirstOnceYet = false;
       var firstR = manager.RadikoFirst;
+      // Without today's guide, after a failed first start, there is nothing to refresh.
+      if (firstR == null) { return; }
       var firstDateTime = firstR.ServeTime;
       var firstTTL = firstR.TTL;
       firstDateTime = firstDateTime.AddSeconds(firstTTL);

@@ -175,6 +175,11 @@ namespace jp.torlatix.app.radiko
                             }
                             lastHour = lastHour.AddHours(1);
                             int b = timePool.IndexOf(lastHour);
+                            // After the last whole hour the label runs to the last boundary.
+                            if (b == -1)
+                            {
+                                b = timePool.Count - 1;
+                            }
 
                             Border row = this.generateCell(z.ToString());
                             Grid.SetRow(row, a);

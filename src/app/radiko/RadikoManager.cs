@@ -60,9 +60,10 @@ namespace jp.torlatix.app.radiko {
 				// the delay is known. A period of zero makes it fire once.
 				timer = new Timer((state) => {
 					// The callback runs on a thread pool thread. It drops its own entry from the
-					// map and then marshals the command onto the UI thread through Owner's
+					// map under the map's lock, so a timer that fires at once waits for its own
+					// insert, and then marshals the command onto the UI thread through Owner's
 					// Dispatcher, so Owner must be set before any reservation fires.
-					ListenReservedTimerMap.Remove((ProgramLine)state);
+					lock (ListenReservedTimerMap) { ListenReservedTimerMap.Remove((ProgramLine)state); }
 					Owner.Dispatcher.Invoke(PLCommandExecutor, command.TorlatixRadikoCommands.ListenProgramLineCommand, pl, Owner);
 				}, plState, DonotWorkTimeSpan, TimeSpan.Zero); // Timerのコールバックが走ったときの状態として予約情報をセットしておく。StateのNullは受け付けないのでsstate==nullのとき呼ばれたらそれはバグだ。
 				DateTime pFrom = plState.ProgramFrom;
@@ -107,7 +108,7 @@ namespace jp.torlatix.app.radiko {
 				ProgramLine plState = pl;
 				Timer timer = null;
 				timer = new Timer((state) => {
-					RecordingReservedTimerMap.Remove((ProgramLine)state);
+					lock (RecordingReservedTimerMap) { RecordingReservedTimerMap.Remove((ProgramLine)state); }
 					Owner.Dispatcher.Invoke(PLCommandExecutor, command.TorlatixRadikoCommands.RecordingProgramLineCommand, pl, Owner);
 				}, plState, DonotWorkTimeSpan, TimeSpan.Zero); // Timerのコールバックが走ったときの状態として予約情報をセットしておく。StateのNullは受け付けないのでsstate==nullのとき呼ばれたらそれはバグだ。
 				DateTime pFrom = plState.ProgramFrom;

@@ -26,10 +26,11 @@ namespace jp.torlatix.app.radiko
 
 		/// <summary>
 		/// Rebuilds the rows for the time now. A station with nothing on air keeps its row with
-		/// empty times and title.
+		/// empty times and title. Without today's guide, after a failed first start, it shows nothing.
 		/// </summary>
 		public void refresh()
 		{
+			if (RadikoManager.Instance.RadikoFirst == null) { return; }
 			DateTime now = DateTime.Now;
 			List<CurrentProgramLine> lines = new List<CurrentProgramLine>();
 			foreach (Station s in RadikoManager.Instance.RadikoFirst.StationList)

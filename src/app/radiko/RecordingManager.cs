@@ -36,8 +36,8 @@ namespace jp.torlatix.app.radiko
 		public bool startRecording(ProgramLine pl)
 		{
 			// Takes the same monitor as the stop methods, so start, stop and stopAll never
-			// interleave; the Exited and Disposed handlers lock RecordingProcessMap instead, which
-			// is a different object.
+			// interleave. The Exited and Disposed handlers change RecordingProcessMap under its own
+			// lock, so every change and read of the map here takes that lock too.
 			lock (this)
 			{
 				if (!isAllowedStartRecording)
@@ -52,7 +52,7 @@ namespace jp.torlatix.app.radiko
 					// stopRecording already removes the entry, so the Remove below finds nothing;
 					// it leaves the map clear before the new process is added.
 					stopRecording(pl);
-					RecordingProcessMap.Remove(pl);
+					lock (RecordingProcessMap) { RecordingProcessMap.Remove(pl); }
 				}
 
 				var di = new DirectoryInfo(this.getDataDirectoryPath());
@@ -114,9 +114,9 @@ namespace jp.torlatix.app.radiko
 
 				try
 				{
-					// The entry is stored before Start, so if Start throws a Win32Exception it
-					// stays in the map with a process that never ran.
-					RecordingProcessMap[pl] = process;
+					// The entry is stored before Start, so if Start throws a Win32Exception the
+					// process is disposed, and its Disposed handler takes the entry out again.
+					lock (RecordingProcessMap) { RecordingProcessMap[pl] = process; }
 					process.Start();
 					if (RadikoManager.Instance.RecordingSetting.isCancelReservationWhenStarted)
 					{
@@ -126,6 +126,7 @@ namespace jp.torlatix.app.radiko
 				}
 				catch (System.ComponentModel.Win32Exception exception)
 				{
+					process.Dispose();
 					NotificationManager.Instance.addException(exception);
 					return false;
 				}
@@ -141,9 +142,10 @@ namespace jp.torlatix.app.radiko
 		{
 			lock (this)
 			{
-				if (RecordingProcessMap.ContainsKey(pl))
+				Process process = null;
+				lock (RecordingProcessMap) { if (RecordingProcessMap.ContainsKey(pl)) { process = RecordingProcessMap[pl]; } }
+				if (process != null)
 				{
-					Process process = RecordingProcessMap[pl];
 					// WaitForExit(0) does not wait; it only rechecks, and Kill runs only when the
 					// process is still running.
 					if (!process.HasExited)
@@ -159,7 +161,7 @@ namespace jp.torlatix.app.radiko
 					// RecordingProcessMap and may clear the reservation flag.
 					process.Dispose();
 					pl.isRecording = false;
-					RecordingProcessMap.Remove(pl);
+					lock (RecordingProcessMap) { RecordingProcessMap.Remove(pl); }
 				}
 			}
 		}
@@ -209,23 +211,23 @@ namespace jp.torlatix.app.radiko
 				}
 				process.Exited += (e, h) =>
 				{
-					// Real-time events always report a null Station as the target; subscribers
-					// cannot tell which station stopped.
-					RaiseRecordingStateChanged(null, false);
+					RaiseRecordingStateChanged(s, false);
 				};
 				process.Disposed += (e, h) =>
 				{
-					RaiseRecordingStateChanged(null, false);
+					RaiseRecordingStateChanged(s, false);
 				};
 
 				try
 				{
 					RecordingProcess = process;
 					process.Start();
-					RaiseRecordingStateChanged(null, true);
+					RaiseRecordingStateChanged(s, true);
 				}
 				catch (System.ComponentModel.Win32Exception exception)
 				{
+					RecordingProcess = null;
+					process.Dispose();
 					NotificationManager.Instance.addException(exception);
 					return false;
 				}
@@ -269,7 +271,8 @@ namespace jp.torlatix.app.radiko
 				this.stopRealTimeRecording();
 				// stopRecording removes entries from the map, so the loop runs over a copy of the
 				// keys.
-				List<ProgramLine> list = new List<ProgramLine>(RecordingProcessMap.Keys);// ループ回すからコピー
+				List<ProgramLine> list;
+				lock (RecordingProcessMap) { list = new List<ProgramLine>(RecordingProcessMap.Keys); }// ループ回すからコピー
 				foreach (ProgramLine pl in list)
 				{
 					this.stopRecording(pl);

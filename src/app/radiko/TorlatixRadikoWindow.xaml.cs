@@ -105,6 +105,7 @@ namespace jp.torlatix.app.radiko {
 					nm.addOthers(ex.Message);
 
 					isDLLMissed = true;
+					this.RadikoPlayerBrowser.Height = 160;
 				}
 
 				//Resizeを再計算させるため調整。

@@ -69,10 +69,10 @@ namespace jp.torlatix.app.radiko.epg {
 
 		/// <summary>
 		/// Hashes the same four fields as Equals, so equal lines get equal hashes. A null time adds
-		/// 0.
+		/// 0, and a null string hashes as an empty one.
 		/// </summary>
 		public override int GetHashCode() {
-			return this.StationID.GetHashCode() + this.ProgramFrom.GetHashCode() + this.ProgramTo.GetHashCode() + this.ProgramTitle.GetHashCode();
+			return (this.StationID ?? "").GetHashCode() + this.ProgramFrom.GetHashCode() + this.ProgramTo.GetHashCode() + (this.ProgramTitle ?? "").GetHashCode();
 		}
 	}
 }

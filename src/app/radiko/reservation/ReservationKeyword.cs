@@ -33,8 +33,8 @@ namespace jp.torlatix.app.radiko.reservation
       {
         _Keyword = value;
         // Splits on space, tab or full-width space and drops empties, so "a  b" gives the two
-        // parts a and b.
-        KeywordParts = _Keyword.Split(KeywordSpliters, StringSplitOptions.RemoveEmptyEntries);
+        // parts a and b; null gives no parts.
+        KeywordParts = (_Keyword ?? "").Split(KeywordSpliters, StringSplitOptions.RemoveEmptyEntries);
         RaisePropertyChanged("Keyword");
       }
     }

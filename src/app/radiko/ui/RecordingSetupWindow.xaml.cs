@@ -28,8 +28,15 @@ namespace jp.torlatix.app.radiko.ui
             conn.UserAgent = RadikoManager.Instance.UserAgent;
             conn.Timeout = 10000;
             conn.AutomaticDecompression = DecompressionMethods.GZip;
-            HttpWebResponse res = (HttpWebResponse)conn.GetResponse();
-            Stream st = res.GetResponseStream();
+            try
+            {
+                HttpWebResponse res = (HttpWebResponse)conn.GetResponse();
+                Stream st = res.GetResponseStream();
+            }
+            catch (WebException exception)
+            {
+                NotificationManager.Instance.addException(exception);
+            }
 
         }
 

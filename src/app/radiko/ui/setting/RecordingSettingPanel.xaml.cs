@@ -49,7 +49,7 @@ namespace jp.torlatix.app.radiko.ui.setting
                 // take.
                 Assembly asm = Assembly.GetExecutingAssembly();
                 Uri uri = new Uri(asm.CodeBase);
-                String self = new System.IO.FileInfo(uri.AbsolutePath).DirectoryName;
+                String self = new System.IO.FileInfo(uri.LocalPath).DirectoryName;
                 p.InitialDirectory = self;
             }
             
@@ -84,9 +84,9 @@ namespace jp.torlatix.app.radiko.ui.setting
             OpenFileDialog p = new OpenFileDialog
             {
                 Title = "録音したファイルを保存するフォルダを指定してね。",
-                Filter = "実行ファイル|*.exe",
+                Filter = "すべてのファイル|*.*",
                 CheckPathExists = true,
-                CheckFileExists = true,
+                CheckFileExists = false,
                 ValidateNames = true
             };
             // Uses the same start-location rules as the rtmpdump button.
@@ -103,7 +103,7 @@ namespace jp.torlatix.app.radiko.ui.setting
             {
                 Assembly asm = Assembly.GetExecutingAssembly();
                 Uri uri = new Uri(asm.CodeBase);
-                String self = new System.IO.FileInfo(uri.AbsolutePath).DirectoryName;
+                String self = new System.IO.FileInfo(uri.LocalPath).DirectoryName;
                 p.InitialDirectory = self;
             }
             
@@ -122,8 +122,8 @@ namespace jp.torlatix.app.radiko.ui.setting
             }
             if (p.ShowDialog((Window)parent) ?? false)
             {
-                // The dialog can only pick a file, so the folder containing the chosen file is
-                // what gets stored.
+                // The dialog can only pick a file, so the folder containing the chosen or typed
+                // file name is what gets stored.
                 this.RecordingDataDirectoryReferenceTextBox.Text = System.IO.Path.GetDirectoryName(p.FileName);
                 this.RecordingDataDirectoryReferenceTextBox.Focus();
 
