@@ -19,8 +19,8 @@ namespace jp.torlatix.ui
     public partial class SettingWindow : Window
     {
 
-        public event SettingChagendEventHandler SettingCommited;
-        public event SettingChagendEventHandler SettingRollbacked;
+        public event SettingChangedEventHandler SettingCommited;
+        public event SettingChangedEventHandler SettingRollbacked;
 
         // ここから下のプロパティを定義するといいよ。
         public object SettingObject { get; set; }
@@ -168,7 +168,7 @@ namespace jp.torlatix.ui
 
         #region イベントハンドリング
 
-        public delegate void SettingChagendEventHandler(object settingObject);
+        public delegate void SettingChangedEventHandler(object settingObject);
 
         private void OnSettingCommited()
         {

@@ -15,7 +15,7 @@ namespace jp.torlatix.app.radiko
     public partial class EPGWindow : Window
     {
         private Thickness BorderThicknessAndMargin = new Thickness(1.0);
-        private Thickness ReseveButtonMargin = new Thickness(2.0);
+        private Thickness ReserveButtonMargin = new Thickness(2.0);
 
         public EPGWindow()
         {

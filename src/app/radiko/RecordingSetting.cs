@@ -27,7 +27,7 @@ namespace jp.torlatix.app.radiko
         /// the real-time pattern, which skips {2}; fewer arguments throw FormatException.
         /// </summary>
         [XmlIgnore]
-		public static readonly String DefaultReverveRecordingFileNameFormat = "{0}_{1:yyyyMMdd}_{1:HHmmss}_{2:yyyyMMdd}_{2:HHmmss}_{3}";
+		public static readonly String DefaultReserveRecordingFileNameFormat = "{0}_{1:yyyyMMdd}_{1:HHmmss}_{2:yyyyMMdd}_{2:HHmmss}_{3}";
 
 		private String _RTMPDumpProgramPath;
         private String _RecordingDataDirectoryPath;
@@ -44,7 +44,7 @@ namespace jp.torlatix.app.radiko
         private String _RealTimeRecordingFileNameFormat = DefaultRealTimeRecordingFileNameFormat;
 
         [XmlIgnore]
-        private String _ReverveRecordingFileNameFormat = DefaultReverveRecordingFileNameFormat;
+        private String _ReserveRecordingFileNameFormat = DefaultReserveRecordingFileNameFormat;
 
         /// <summary>
         /// rtmpdumpプログラムの実行ファイルのフルパスを設定・取得します。
@@ -175,13 +175,11 @@ namespace jp.torlatix.app.radiko
         {
             get
             {
-                return _ReverveRecordingFileNameFormat;
+                return _ReserveRecordingFileNameFormat;
             }
             set
             {
-                _ReverveRecordingFileNameFormat = value;
-                // The event carries the public property name rather than the field's spelling,
-                // because bindings match on the property name.
+                _ReserveRecordingFileNameFormat = value;
                 OnPropertyChanged("ReserveRecordingFileNameFormat");
             }
         }

@@ -116,10 +116,10 @@ namespace jp.torlatix.app.radiko {
 		}
 
 		private void initializeBinding() {
-			Binding stationListBiding = new Binding("RadikoFirst.StationList");
-			stationListBiding.Source = RadikoManager.Instance;
-			stationListBiding.Mode = BindingMode.OneWay;
-			StationComboBox.SetBinding(ItemsControl.ItemsSourceProperty, stationListBiding);
+			Binding stationListBinding = new Binding("RadikoFirst.StationList");
+			stationListBinding.Source = RadikoManager.Instance;
+			stationListBinding.Mode = BindingMode.OneWay;
+			StationComboBox.SetBinding(ItemsControl.ItemsSourceProperty, stationListBinding);
 		}
 
 		private void RadikoSelectButton_Click(object sender, RoutedEventArgs e) {

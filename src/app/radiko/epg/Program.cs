@@ -40,7 +40,7 @@ namespace jp.torlatix.app.radiko.epg
 		[XmlElement("desc")]
 		public String Description { get; set; }
 		[XmlElement("info")]
-		public String Infomation { get; set; }
+		public String Information { get; set; }
 		[XmlElement("url")]
 		public String URL { get; set; }
 

@@ -34,14 +34,14 @@ namespace jp.torlatix.app.radiko.reservation
         _Keyword = value;
         // Splits on space, tab or full-width space and drops empties, so "a  b" gives the two
         // parts a and b; null gives no parts.
-        KeywordParts = (_Keyword ?? "").Split(KeywordSpliters, StringSplitOptions.RemoveEmptyEntries);
+        KeywordParts = (_Keyword ?? "").Split(KeywordSplitters, StringSplitOptions.RemoveEmptyEntries);
         RaisePropertyChanged("Keyword");
       }
     }
     string _Keyword = "";
 
     string[] KeywordParts = new string[] {};
-    static string[] KeywordSpliters = new string[] { " ", "\t", "　" };
+    static string[] KeywordSplitters = new string[] { " ", "\t", "　" };
 
     public bool isTargetTitle
     {
