@@ -105,13 +105,13 @@ namespace jp.torlatix.app.radiko
           req.UserAgent = RadikoManager.Instance.UserAgent;
           req.Timeout = 10000;
           req.AutomaticDecompression = DecompressionMethods.GZip;
-          var allThat = "";
-          using (var st = req.GetResponse().GetResponseStream()) { allThat = new StreamReader(st).ReadToEnd(); }
+          var areaText = "";
+          using (var st = req.GetResponse().GetResponseStream()) { areaText = new StreamReader(st).ReadToEnd(); }
           // IndexOf returns -1 when no quote is found, so firstIndex becomes 0 and the second
           // search starts from the beginning of the text.
-          var firstIndex = (allThat.IndexOf(AreaCodeSplitter) + 1);
-          var lastIndex = allThat.IndexOf(AreaCodeSplitter, firstIndex);
-          var areaCode = allThat.Substring(firstIndex, lastIndex - firstIndex);
+          var firstIndex = (areaText.IndexOf(AreaCodeSplitter) + 1);
+          var lastIndex = areaText.IndexOf(AreaCodeSplitter, firstIndex);
+          var areaCode = areaText.Substring(firstIndex, lastIndex - firstIndex);
           EXMLSerializer.saveXML(settingFile, new RadikoSetting() { AreaID = areaCode, PlayerURL = PlayerURL });
           isAnyGetFromInternetDone = true;
         }

@@ -39,10 +39,10 @@ namespace jp.torlatix.app.radiko
     /// </summary>
     private void StopRecordingButton_Click(object sender, RoutedEventArgs e)
     {
-      var p = this.DataContext as ProgramLine;
-      if (p != null)
+      var pl = this.DataContext as ProgramLine;
+      if (pl != null)
       {
-        RecordingManager.Instance.stopRecording(p);
+        RecordingManager.Instance.stopRecording(pl);
       }
     }
   }

@@ -65,11 +65,11 @@ namespace jp.torlatix.app.radiko
 
         private EPGCell generateProgramCell(Station s, Program p)
         {
-            ProgramLine p2 = RadikoManager.Instance.getCachedProgramLine(s, p);
+            ProgramLine pl = RadikoManager.Instance.getCachedProgramLine(s, p);
 
             EPGCell cell = new EPGCell()
             {
-                DataContext = p2
+                DataContext = pl
             };
 
             return cell;
@@ -167,26 +167,26 @@ namespace jp.torlatix.app.radiko
                         // hour, no label is started there, since no row follows it.
                         while (lastHour <= lastTimePoolTime && !(lastHour == lastTimePoolTime && lastTimePoolTime.Minute == 0 && lastTimePoolTime.Second == 0)) // 時刻プールの最後の要素が00：00：00の場合break
                         {
-                            int z = lastHour.Hour;
-                            int a = timePool.IndexOf(lastHour);
-                            if (a == -1)
+                            int hour = lastHour.Hour;
+                            int startRow = timePool.IndexOf(lastHour);
+                            if (startRow == -1)
                             {
-                                a = 0;
+                                startRow = 0;
                             }
                             lastHour = lastHour.AddHours(1);
-                            int b = timePool.IndexOf(lastHour);
+                            int endRow = timePool.IndexOf(lastHour);
                             // After the last whole hour the label runs to the last boundary.
-                            if (b == -1)
+                            if (endRow == -1)
                             {
-                                b = timePool.Count - 1;
+                                endRow = timePool.Count - 1;
                             }
 
-                            Border row = this.generateCell(z.ToString());
-                            Grid.SetRow(row, a);
+                            Border row = this.generateCell(hour.ToString());
+                            Grid.SetRow(row, startRow);
                             // An hour label spans the rows between one whole-hour boundary and the
                             // next, e.g. boundaries 14:00, 14:30, 15:00 at indices 0, 1, 2 give a
                             // span of 2.
-                            Grid.SetRowSpan(row, b - a);
+                            Grid.SetRowSpan(row, endRow - startRow);
                             Grid.SetColumn(row, 0);
                             this.EPGGrid.Children.Add(row);
                         }
@@ -232,17 +232,17 @@ namespace jp.torlatix.app.radiko
 
                                 // A start earlier than every boundary, as for a running program,
                                 // is clamped to row 0.
-                                int a = timePool.IndexOf(prog.From);
-                                if (a == -1)
+                                int startRow = timePool.IndexOf(prog.From);
+                                if (startRow == -1)
                                 {
-                                    a = 0;
+                                    startRow = 0;
                                 }
 
-                                int b = timePool.IndexOf(prog.To);
+                                int endRow = timePool.IndexOf(prog.To);
 
                                 // Equal indices would mean a zero-row span, so the program is
                                 // reported to the notification list and left off the grid.
-                                if (a == b)
+                                if (startRow == endRow)
                                 {
                                     // タイムプールに一個もない場合はスキップ
                                     NotificationManager.Instance.addOthers(s.ID + " : " + s.Name + " " + prog.From + "～" + prog.To + "の" + prog.Title + "は表示出来ません。");
@@ -251,8 +251,8 @@ namespace jp.torlatix.app.radiko
 
                                 EPGCell cell = this.generateProgramCell(s, prog);
 
-                                Grid.SetRow(cell, a);
-                                Grid.SetRowSpan(cell, b - a);
+                                Grid.SetRow(cell, startRow);
+                                Grid.SetRowSpan(cell, endRow - startRow);
                                 Grid.SetColumn(cell, 1 + i);
                                 this.EPGGrid.Children.Add(cell);
                             }

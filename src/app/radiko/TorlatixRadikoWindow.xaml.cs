@@ -197,9 +197,9 @@ namespace jp.torlatix.app.radiko {
 		/// </summary>
 		private void ListenStationCommand_Executed(object sender, ExecutedRoutedEventArgs e) {
 			string station_id = (string)e.Parameter;
-			foreach (var a in StationComboBox.Items) {
-				if (((Station)a).ID == station_id) {
-					StationComboBox.SelectedItem = a;
+			foreach (var item in StationComboBox.Items) {
+				if (((Station)item).ID == station_id) {
+					StationComboBox.SelectedItem = item;
 					break;
 				}
 			}
@@ -209,11 +209,11 @@ namespace jp.torlatix.app.radiko {
 			ProgramLine pl = (ProgramLine)e.Parameter;
 			string station_id = pl.StationID;
 
-			Station ss = StationComboBox.SelectedItem as Station;
-			foreach (var a in StationComboBox.Items) {
-				if (((Station)a).ID == station_id) {
-					if (ss != null && ss.ID == station_id) {
-						Station next = ((Station)a);
+			Station selected = StationComboBox.SelectedItem as Station;
+			foreach (var item in StationComboBox.Items) {
+				if (((Station)item).ID == station_id) {
+					if (selected != null && selected.ID == station_id) {
+						Station next = (Station)item;
 						//記事を見ると、
 						//まず、'browser.Refresh();'は、履歴に登録されないそうです。
 						//しかし、履歴に登録される'browser.Navigate(browser.Source);'を使用すると、
@@ -234,7 +234,7 @@ namespace jp.torlatix.app.radiko {
 							RadikoPlayerBrowser.Refresh();
 						}
 					} else {
-						StationComboBox.SelectedItem = a;
+						StationComboBox.SelectedItem = item;
 					}
 					break;
 				}
@@ -322,12 +322,12 @@ namespace jp.torlatix.app.radiko {
 		private void initializeReservedTimers() {
 			RadikoManager rm = RadikoManager.Instance;
 
-			foreach(ProgramLine a in rm.CachedProgramLineList){
-				if(a.isListenReserved == true) {
-					rm.addListenReserved(a);
+			foreach(ProgramLine pl in rm.CachedProgramLineList){
+				if(pl.isListenReserved) {
+					rm.addListenReserved(pl);
 				}
-				if(a.isRecordingReserved == true) {
-					rm.addRecordingReserved(a);
+				if(pl.isRecordingReserved) {
+					rm.addRecordingReserved(pl);
 				}
 			}
 		}

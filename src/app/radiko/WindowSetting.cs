@@ -73,18 +73,18 @@ namespace jp.torlatix.app.radiko {
 		/// this setting.
 		/// </summary>
 		public void bind(Window window) {
-			string[] win_value = new string[] { "Width", "Height", "Top", "Left", "SizeToContent", "WindowState" };
-			DependencyProperty[] win = new DependencyProperty[] { Window.WidthProperty, Window.HeightProperty, Window.TopProperty, Window.LeftProperty, Window.SizeToContentProperty, Window.WindowStateProperty };
+			string[] propertyNames = new string[] { "Width", "Height", "Top", "Left", "SizeToContent", "WindowState" };
+			DependencyProperty[] properties = new DependencyProperty[] { Window.WidthProperty, Window.HeightProperty, Window.TopProperty, Window.LeftProperty, Window.SizeToContentProperty, Window.WindowStateProperty };
 			// The two arrays are paired by index, so their order has to match; index 5 is
 			// WindowState, the only one with a validation rule.
-			for (int i = 0;  i < win_value.Length; i++) {
-				Binding b = new Binding(win_value[i]);
+			for (int i = 0;  i < propertyNames.Length; i++) {
+				Binding b = new Binding(propertyNames[i]);
 				b.Source = this;
 				b.Mode = BindingMode.TwoWay;
 				if (i == 5) {
 					b.ValidationRules.Add(new WindowStateValidationRule());
 				}
-				window.SetBinding(win[i], b);
+				window.SetBinding(properties[i], b);
 			}
 		}
 

@@ -10,9 +10,9 @@ namespace jp.torlatix.ui.validator
     public override ValidationResult Validate(Object value, CultureInfo cultureInfo)
     {
       // The cast throws if the bound value is not a WindowState.
-      var v = (WindowState)value;
+      var state = (WindowState)value;
       // A minimized state is rejected so that it never passes validation.
-      if (v == WindowState.Minimized)
+      if (state == WindowState.Minimized)
       {
         return new ValidationResult(false, "WindowStateが最小化状態です。");
       }

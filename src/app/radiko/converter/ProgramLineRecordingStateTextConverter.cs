@@ -17,25 +17,25 @@ namespace jp.torlatix.app.radiko.converter
                 return false;
             }
 
-            string v;
+            string text;
             // values[1] marks recording in progress and takes precedence over values[0], the
             // reservation flag; both are cast to Boolean, so any other type throws.
             if ((Boolean)values[1])
             {
                 // 録音
-                v = "録音";
+                text = "録音";
             }
             else if ((Boolean)values[0])
             {
                 // 予録
-                v = "予録";
+                text = "予録";
             }
             else
             {
-                v = "予録";
+                text = "予録";
             }
 
-            return v;
+            return text;
         }
 
         public object[] ConvertBack(object value, Type[] targetTypes, object parameter, System.Globalization.CultureInfo culture)

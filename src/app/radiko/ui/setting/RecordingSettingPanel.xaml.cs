@@ -25,7 +25,7 @@ namespace jp.torlatix.app.radiko.ui.setting
         }
         private void RTMPDumpProgramReferenceButton_Click(Object sender, RoutedEventArgs e)
         {
-            OpenFileDialog p = new OpenFileDialog{
+            OpenFileDialog dialog = new OpenFileDialog{
                 Title = "rtmpdumpを指定してね。",
                 Filter = "実行ファイル|*.exe",
                 CheckPathExists = true,
@@ -37,11 +37,11 @@ namespace jp.torlatix.app.radiko.ui.setting
             String path = RTMPDumpProgramReferenceTextBox.Text;
             if (File.Exists(path))
             {
-                p.FileName = path;
+                dialog.FileName = path;
             }
             else if (Directory.Exists(path))
             {
-                p.InitialDirectory = path;
+                dialog.InitialDirectory = path;
             }
             else
             {
@@ -50,7 +50,7 @@ namespace jp.torlatix.app.radiko.ui.setting
                 Assembly asm = Assembly.GetExecutingAssembly();
                 Uri uri = new Uri(asm.CodeBase);
                 String self = new System.IO.FileInfo(uri.LocalPath).DirectoryName;
-                p.InitialDirectory = self;
+                dialog.InitialDirectory = self;
             }
             
             // Walks up the logical parents until a Window is found; parent ends as null when no
@@ -71,9 +71,9 @@ namespace jp.torlatix.app.radiko.ui.setting
                 return;
             }
             // ShowDialog returns bool?, and null is treated the same as a cancel.
-            if (p.ShowDialog((Window)parent) ?? false)
+            if (dialog.ShowDialog((Window)parent) ?? false)
             {
-                this.RTMPDumpProgramReferenceTextBox.Text = p.FileName;
+                this.RTMPDumpProgramReferenceTextBox.Text = dialog.FileName;
                 this.RTMPDumpProgramReferenceTextBox.Focus();
 
             }
@@ -81,7 +81,7 @@ namespace jp.torlatix.app.radiko.ui.setting
         }
         private void RecordingDataDirectoryReferenceButton_Click(Object sender, RoutedEventArgs e)
         {
-            OpenFileDialog p = new OpenFileDialog
+            OpenFileDialog dialog = new OpenFileDialog
             {
                 Title = "録音したファイルを保存するフォルダを指定してね。",
                 Filter = "すべてのファイル|*.*",
@@ -93,18 +93,18 @@ namespace jp.torlatix.app.radiko.ui.setting
             String path = RecordingDataDirectoryReferenceTextBox.Text;
             if (File.Exists(path))
             {
-                p.FileName = path;
+                dialog.FileName = path;
             }
             else if (Directory.Exists(path))
             {
-                p.InitialDirectory = path;
+                dialog.InitialDirectory = path;
             }
             else
             {
                 Assembly asm = Assembly.GetExecutingAssembly();
                 Uri uri = new Uri(asm.CodeBase);
                 String self = new System.IO.FileInfo(uri.LocalPath).DirectoryName;
-                p.InitialDirectory = self;
+                dialog.InitialDirectory = self;
             }
             
             FrameworkElement parent = this;
@@ -120,11 +120,11 @@ namespace jp.torlatix.app.radiko.ui.setting
                 NotificationManager.Instance.addException("設定ファイルの親Windowが見つかりませんでした。アレ？(･_･?)ﾊﾃ");
                 return;
             }
-            if (p.ShowDialog((Window)parent) ?? false)
+            if (dialog.ShowDialog((Window)parent) ?? false)
             {
                 // The dialog can only pick a file, so the folder containing the chosen or typed
                 // file name is what gets stored.
-                this.RecordingDataDirectoryReferenceTextBox.Text = System.IO.Path.GetDirectoryName(p.FileName);
+                this.RecordingDataDirectoryReferenceTextBox.Text = System.IO.Path.GetDirectoryName(dialog.FileName);
                 this.RecordingDataDirectoryReferenceTextBox.Focus();
 
             }
