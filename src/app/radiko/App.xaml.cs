@@ -95,17 +95,15 @@ namespace jp.torlatix.app.radiko
       { // 設定ファイルがないから初期化
         var nMan = NotificationManager.Instance;
         nMan.WindowStyle = WindowStyle.None;
-        var mes = "アプリの初回起動時用の初期化を行っています。";
-        nMan.addMessage(mes);
-        mes = "インターネットからラジオ局の情報を取得中……（タイムアウト10秒＋タイムアウト10秒）。";
-        nMan.addMessage(mes);
+        nMan.addMessage("アプリの初回起動時用の初期化を行っています。");
+        nMan.addMessage("インターネットからラジオ局の情報を取得中……（タイムアウト10秒＋タイムアウト10秒）。");
         try
         {
           var req = (HttpWebRequest)WebRequest.Create("http://radiko.jp/area");
           req.UserAgent = RadikoManager.Instance.UserAgent;
           req.Timeout = 10000;
           req.AutomaticDecompression = DecompressionMethods.GZip;
-          var areaText = "";
+          string areaText;
           using (var st = req.GetResponse().GetResponseStream()) { areaText = new StreamReader(st).ReadToEnd(); }
           // IndexOf returns -1 when no quote is found, so firstIndex becomes 0 and the second
           // search starts from the beginning of the text.
@@ -131,10 +129,8 @@ namespace jp.torlatix.app.radiko
       { // 番組情報ファイルが無いので同様に取得
         var nMan = NotificationManager.Instance;
         nMan.WindowStyle = WindowStyle.None;
-        var mes = "アプリの初回起動時用の初期化を行っています。";
-        nMan.addMessage(mes);
-        mes = "インターネットからラジオ局の情報を取得中……（タイムアウト10秒）。";
-        nMan.addMessage(mes);
+        nMan.addMessage("アプリの初回起動時用の初期化を行っています。");
+        nMan.addMessage("インターネットからラジオ局の情報を取得中……（タイムアウト10秒）。");
         try
         {
           var req = (HttpWebRequest)WebRequest.Create("http://radiko.jp/epg/newepg/epgapi.php?area_id=" + manager.Setting.AreaID + "&mode=today");
@@ -304,11 +300,10 @@ namespace jp.torlatix.app.radiko
         }
         catch (InvalidOperationException ex)
         {
-          var subEx = ex.InnerException;
           var nMan = NotificationManager.Instance;
           nMan.addException("番組情報の自動取得に失敗しました。次回アプリ起動まで最新の番組情報の取得を停止しま"+"す。");
           nMan.addException(ex);
-          if (subEx != null) { nMan.addException(subEx); }
+          if (ex.InnerException != null) { nMan.addException(ex.InnerException); }
         }
         catch (Exception ex)
         {

@@ -65,14 +65,10 @@ namespace jp.torlatix.app.radiko
 
         private EPGCell generateProgramCell(Station s, Program p)
         {
-            ProgramLine pl = RadikoManager.Instance.getCachedProgramLine(s, p);
-
-            EPGCell cell = new EPGCell()
+            return new EPGCell()
             {
-                DataContext = pl
+                DataContext = RadikoManager.Instance.getCachedProgramLine(s, p)
             };
-
-            return cell;
         }
 
         // 番組表をレンダリングする
@@ -86,8 +82,7 @@ namespace jp.torlatix.app.radiko
             foreach (var s in stations)
             {
                 // 既存のものをコピーする
-                Dictionary<Program, ProgramLine> progs = new Dictionary<Program, ProgramLine>(RadikoManager.Instance.ProgramLineMap[s]);
-                copy[s] = progs;
+                copy[s] = new Dictionary<Program, ProgramLine>(RadikoManager.Instance.ProgramLineMap[s]);
             }
 
             // 表示系ダメージの初期化

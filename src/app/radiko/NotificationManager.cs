@@ -37,8 +37,7 @@ namespace jp.torlatix.app.radiko
         {
           if (_NotificationWindow == null)
           {
-            var obj = (NotificationWindow)Owner.Dispatcher.Invoke(Generator, this);
-            _NotificationWindow = obj;
+            _NotificationWindow = (NotificationWindow)Owner.Dispatcher.Invoke(Generator, this);
           }
           return _NotificationWindow;
         }

@@ -54,20 +54,17 @@ namespace jp.torlatix.app.radiko {
 					RadikoManager.Instance.RaiseReserveStateChanged(pl);
 					return;
 				}
-				ProgramLine plState = pl;
-				Timer timer = null;
 				// The timer is created stopped (infinite due time) and armed by Change only after
 				// the delay is known. A period of zero makes it fire once.
-				timer = new Timer((state) => {
+				Timer timer = new Timer((state) => {
 					// The callback runs on a thread pool thread. It drops its own entry from the
 					// map under the map's lock, so a timer that fires at once waits for its own
 					// insert, and then marshals the command onto the UI thread through Owner's
 					// Dispatcher, so Owner must be set before any reservation fires.
 					lock (ListenReservedTimerMap) { ListenReservedTimerMap.Remove((ProgramLine)state); }
 					Owner.Dispatcher.Invoke(PLCommandExecutor, command.TorlatixRadikoCommands.ListenProgramLineCommand, pl, Owner);
-				}, plState, DonotWorkTimeSpan, TimeSpan.Zero); // Timerのコールバックが走ったときの状態として予約情報をセットしておく。StateのNullは受け付けないのでsstate==nullのとき呼ばれたらそれはバグだ。
-				DateTime pFrom = plState.ProgramFrom;
-				TimeSpan ts = pFrom.Subtract(now);
+				}, pl, DonotWorkTimeSpan, TimeSpan.Zero); // Timerのコールバックが走ったときの状態として予約情報をセットしておく。StateのNullは受け付けないのでsstate==nullのとき呼ばれたらそれはバグだ。
+				TimeSpan ts = pl.ProgramFrom.Subtract(now);
 				// A program that has already started plays immediately.
 				if (ts.CompareTo(TimeSpan.Zero) < 0) {
 					ts = TimeSpan.Zero;
@@ -105,14 +102,11 @@ namespace jp.torlatix.app.radiko {
 					RadikoManager.Instance.RaiseReserveStateChanged(pl);
 					return;
 				}
-				ProgramLine plState = pl;
-				Timer timer = null;
-				timer = new Timer((state) => {
+				Timer timer = new Timer((state) => {
 					lock (RecordingReservedTimerMap) { RecordingReservedTimerMap.Remove((ProgramLine)state); }
 					Owner.Dispatcher.Invoke(PLCommandExecutor, command.TorlatixRadikoCommands.RecordingProgramLineCommand, pl, Owner);
-				}, plState, DonotWorkTimeSpan, TimeSpan.Zero); // Timerのコールバックが走ったときの状態として予約情報をセットしておく。StateのNullは受け付けないのでsstate==nullのとき呼ばれたらそれはバグだ。
-				DateTime pFrom = plState.ProgramFrom;
-				TimeSpan ts = pFrom.Subtract(now);
+				}, pl, DonotWorkTimeSpan, TimeSpan.Zero); // Timerのコールバックが走ったときの状態として予約情報をセットしておく。StateのNullは受け付けないのでsstate==nullのとき呼ばれたらそれはバグだ。
+				TimeSpan ts = pl.ProgramFrom.Subtract(now);
 				// タイマーで呼ばれるのが録画開始時間なので、開始時間の前にお膳立てしておきたい場合に時刻をRecordingSetting.StartHaste分早める必要がある。
 				ts = ts.Add(new TimeSpan(Instance.RecordingSetting.StartHaste * 1000L * 1000L * 10L * -1L));
 				// StartHaste is counted in seconds: 1000 * 1000 * 10 ticks is one second, so a
@@ -208,8 +202,7 @@ namespace jp.torlatix.app.radiko {
 								// ここで録音予約がされているかを判定
 								if (this.RecordingSetting.RTMPDumpProgramPath != null) { // 録音するための準備が整っているか？
 									foreach (ReservationKeyword keyword in this.ReservationSetting.KeywordList) {
-										bool contain = keyword.isMatch(plNew);
-										if (contain) {
+										if (keyword.isMatch(plNew)) {
 											plNew.isRecordingReserved = true; break;
 										}
 									}
@@ -241,8 +234,7 @@ namespace jp.torlatix.app.radiko {
 			lock (ProgramLineLock) {
 				foreach (ProgramLine plCached in CachedProgramLineList) {
 					foreach (ReservationKeyword keyword in this.ReservationSetting.KeywordList) {
-						bool contain = keyword.isMatch(plCached);
-						if (contain && !plCached.isRecording && !plCached.isRecordingReserved) {
+						if (keyword.isMatch(plCached) && !plCached.isRecording && !plCached.isRecordingReserved) {
 							plCached.isRecordingReserved = true;
 							result++;
 							break;
@@ -454,8 +446,7 @@ namespace jp.torlatix.app.radiko {
 		/// settings stay unset.
 		/// </summary>
 		public RadikoManager clone() {
-			RadikoManager rm = new RadikoManager() { RecordingSetting = this.RecordingSetting.clone(), ReservationSetting = this.ReservationSetting.clone(), };
-			return rm;
+			return new RadikoManager() { RecordingSetting = this.RecordingSetting.clone(), ReservationSetting = this.ReservationSetting.clone(), };
 		}
 
 		/// <summary>

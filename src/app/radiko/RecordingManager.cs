@@ -78,38 +78,37 @@ namespace jp.torlatix.app.radiko
 				}
 
 				// 終了時
-				var target = pl;
 				// Exited and Disposed can both fire for one process, so each handler first checks
 				// that the key exists and only then removes it.
 				process.Exited += (e, h) =>
 				{
 					lock (RecordingProcessMap)
 					{
-						if (RecordingProcessMap.ContainsKey(target))
+						if (RecordingProcessMap.ContainsKey(pl))
 						{
-							RecordingProcessMap.Remove(target);
+							RecordingProcessMap.Remove(pl);
 						}
 					}
 					if (RadikoManager.Instance.RecordingSetting.isCancelReservationWhenStopped)
 					{
-						target.isRecordingReserved = false;
+						pl.isRecordingReserved = false;
 					}
-					target.isRecording = false;
+					pl.isRecording = false;
 				};
 				process.Disposed += (e, h) =>
 				{
 					lock (RecordingProcessMap)
 					{
-						if (RecordingProcessMap.ContainsKey(target))
+						if (RecordingProcessMap.ContainsKey(pl))
 						{
-							RecordingProcessMap.Remove(target);
+							RecordingProcessMap.Remove(pl);
 						}
 					}
 					if (RadikoManager.Instance.RecordingSetting.isCancelReservationWhenStopped)
 					{
-						target.isRecordingReserved = false;
+						pl.isRecordingReserved = false;
 					}
-					target.isRecording = false;
+					pl.isRecording = false;
 				};
 
 				try
@@ -303,8 +302,7 @@ namespace jp.torlatix.app.radiko
 		/// <returns>録音したファイルを保存しておくディレクトリパスの設定値</returns>
 		public string getSettingDataDirectoryPath()
 		{
-			var path = RadikoManager.Instance.RecordingSetting.RecordingDataDirectoryPath;
-			return path;
+			return RadikoManager.Instance.RecordingSetting.RecordingDataDirectoryPath;
 		}
 
 		/// <summary>
@@ -317,8 +315,7 @@ namespace jp.torlatix.app.radiko
 			var fvi = FileVersionInfo.GetVersionInfo(assembly.Location);
 			// Built from the executing assembly's CompanyName and ProductName under the Personal
 			// folder, with a final RecordingFiles folder.
-			string directory = Environment.GetFolderPath(Environment.SpecialFolder.Personal) + Path.DirectorySeparatorChar + fvi.CompanyName + Path.DirectorySeparatorChar + fvi.ProductName + Path.DirectorySeparatorChar + "RecordingFiles";
-			return directory;
+			return Environment.GetFolderPath(Environment.SpecialFolder.Personal) + Path.DirectorySeparatorChar + fvi.CompanyName + Path.DirectorySeparatorChar + fvi.ProductName + Path.DirectorySeparatorChar + "RecordingFiles";
 		}
 
 		/// <summary>
@@ -394,8 +391,7 @@ namespace jp.torlatix.app.radiko
 				if (seconds == 0) { seconds = 1; }
 				// 1秒とか短すぎだったらシラン
 
-				string secondsAsString = seconds.ToString();
-				arguments = string.Format(@"--rtmp ""rtmpe://radiko.smartstream.ne.jp:1935/{0}/_defInst_/simul-stream"" --playpath ""simul-stream"" --app ""{0}/_defInst_"" --swfUrl ""http://radiko-dl.ssdl1.smartstream.ne.jp/radiko-dl/1.1/player/player_0.1.2.swf"" --pageUrl ""http://radiko.jp/player/player.html#{0}"" --quiet --live --stop ""{2}"" --flv ""{1}""", safeStationID, filePath, secondsAsString);
+				arguments = string.Format(@"--rtmp ""rtmpe://radiko.smartstream.ne.jp:1935/{0}/_defInst_/simul-stream"" --playpath ""simul-stream"" --app ""{0}/_defInst_"" --swfUrl ""http://radiko-dl.ssdl1.smartstream.ne.jp/radiko-dl/1.1/player/player_0.1.2.swf"" --pageUrl ""http://radiko.jp/player/player.html#{0}"" --quiet --live --stop ""{2}"" --flv ""{1}""", safeStationID, filePath, seconds);
 			}
 			// 録音開始コードの生成
 			var info = new ProcessStartInfo

@@ -243,7 +243,6 @@ namespace jp.torlatix.app.radiko {
 
 		private void RecordingProgramLineCommand_Executed(object sender, ExecutedRoutedEventArgs e) {
 			ProgramLine pl = (ProgramLine)e.Parameter;
-			string station_id = pl.StationID;
 
 			RecordingManager.Instance.startRecording(pl);
 		}

@@ -12,8 +12,7 @@ namespace jp.torlatix.ui.converter
 		/// </summary>
 		public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
 		{
-			bool result = value != null;
-			return result;
+			return value != null;
 		}
 
 		public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)

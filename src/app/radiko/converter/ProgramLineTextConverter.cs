@@ -21,7 +21,7 @@ namespace jp.torlatix.app.radiko.converter
             // Argument slots for the format string held in parameter: {0} station ID, {1} station
             // name, {2}:{3} start hour and minute, {4}:{5} end hour and minute, {6} title, {7}
             // performer, {8} a carriage return for line breaks.
-            String printableString = String.Format(format,
+            return String.Format(format,
                     line.StationID,
                     line.StationName,
                     line.ProgramFrom.Hour, line.ProgramFrom.Minute,
@@ -30,8 +30,6 @@ namespace jp.torlatix.app.radiko.converter
                     line.ProgramPerformer,
                     "\r"
                     );
-
-            return printableString;
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using System.ComponentModel;
-using System.Linq;
 using jp.torlatix.app.radiko.epg;
 
 namespace jp.torlatix.app.radiko.reservation
