@@ -72,10 +72,10 @@ namespace jp.torlatix.app.radiko
     private string PlayerURL = "http://radiko.jp/player/player.html";
     List<Timer> TimerHolder = new List<Timer>();
     /// <summary>
-    /// Minus one millisecond is the Timer value for "do not start", so a new timer stays idle until
+    /// The infinite timeout is the Timer value for "do not start", so a new timer stays idle until
     /// Change schedules it.
     /// </summary>
-    private TimeSpan DonotWorkTimeSpan = new TimeSpan(0, 0, 0, 0, -1);
+    private TimeSpan DonotWorkTimeSpan = Timeout.InfiniteTimeSpan;
     /// <summary>
     /// True until the matching guide has been refreshed once in this run; while true, the first
     /// wait is measured to ServeTime plus TTL.
@@ -314,7 +314,7 @@ namespace jp.torlatix.app.radiko
         // The timer is removed in every case, but rescheduling happens only on success. After a
         // failure no timer stays pending, and the manual refresh works again.
         lock (TimerHolder) { TimerHolder.Remove(autoRefreshTimer); if (isGetSucceeded) { startRadikoRefresher(false); } }
-      }, null, DonotWorkTimeSpan, new TimeSpan(0));
+      }, null, DonotWorkTimeSpan, TimeSpan.Zero);
       TimerHolder.Add(autoRefreshTimer);
       TimeSpan startspan;
       // On the first run the wait lasts until the absolute expiry. Later runs wait TTL seconds
@@ -329,12 +329,12 @@ namespace jp.torlatix.app.radiko
       }
       else
       {
-        startspan = new TimeSpan(0);
+        startspan = TimeSpan.Zero;
       }
       // An expiry already in the past would give a negative span, which Timer rejects, so it is
       // clamped to zero.
-      if (startspan.CompareTo(new TimeSpan(0)) < 0) { startspan = new TimeSpan(0); }
-      autoRefreshTimer.Change(startspan, new TimeSpan(0));
+      if (startspan.CompareTo(TimeSpan.Zero) < 0) { startspan = TimeSpan.Zero; }
+      autoRefreshTimer.Change(startspan, TimeSpan.Zero);
     }
     #region InitializeComponentとMain
     ///<summary>

@@ -25,10 +25,9 @@ namespace jp.torlatix.app.radiko {
 		private static readonly ProgramLineCommandExecutor PLCommandExecutor = new ProgramLineCommandExecutor(executePLCommand);
 		public TorlatixRadikoWindow Owner { get; set; }
 		/// <summary>
-		/// A -1 ms span is the infinite timeout for System.Threading.Timer; used as a due time it
-		/// stops the timer.
+		/// The infinite timeout of System.Threading.Timer; used as a due time it stops the timer.
 		/// </summary>
-		public static readonly TimeSpan DonotWorkTimeSpan = new TimeSpan(0, 0, 0, 0, -1);
+		public static readonly TimeSpan DonotWorkTimeSpan = Timeout.InfiniteTimeSpan;
 
 		public Dictionary<ProgramLine, Timer> ListenReservedTimerMap { get { return this._ListenReservedTimerMap; }
 			set { this._ListenReservedTimerMap = value; OnPropertyChanged("ListenReservedTimerMap"); }
@@ -108,11 +107,10 @@ namespace jp.torlatix.app.radiko {
 				}, pl, DonotWorkTimeSpan, TimeSpan.Zero); // Timerのコールバックが走ったときの状態として予約情報をセットしておく。StateのNullは受け付けないのでsstate==nullのとき呼ばれたらそれはバグだ。
 				TimeSpan ts = pl.ProgramFrom.Subtract(now);
 				// タイマーで呼ばれるのが録画開始時間なので、開始時間の前にお膳立てしておきたい場合に時刻をRecordingSetting.StartHaste分早める必要がある。
-				ts = ts.Add(new TimeSpan(Instance.RecordingSetting.StartHaste * 1000L * 1000L * 10L * -1L));
-				// StartHaste is counted in seconds: 1000 * 1000 * 10 ticks is one second, so a
-				// StartHaste of 30 with the program starting in 10 minutes fires the timer after 9
-				// minutes 30 seconds. If the lead time is longer than the time left, the delay
-				// clamps to zero and recording starts at once.
+				ts = ts.Add(new TimeSpan(Instance.RecordingSetting.StartHaste * TimeSpan.TicksPerSecond * -1L));
+				// StartHaste is counted in seconds, so a StartHaste of 30 with the program starting
+				// in 10 minutes fires the timer after 9 minutes 30 seconds. If the lead time is
+				// longer than the time left, the delay clamps to zero and recording starts at once.
 				if (ts.CompareTo(TimeSpan.Zero) < 0) {
 					ts = TimeSpan.Zero;
 				}

@@ -433,10 +433,8 @@ namespace jp.torlatix.app.radiko
 		/// <returns>変換された秒数</returns>
 		public static long ticksToSeconds(long ticks)
 		{
-			// 1 tick is 100 ns, so this divides by 10,000,000 and truncates toward zero:
-			// 15,000,000 ticks gives 1 s.
-			long seconds = (ticks / 1000 / 1000) / 10;
-			return seconds;
+			// Truncates toward zero: 15,000,000 ticks gives 1 s.
+			return ticks / TimeSpan.TicksPerSecond;
 		}
 
 		/// <summary>
@@ -444,8 +442,7 @@ namespace jp.torlatix.app.radiko
 		/// </summary>
 		public static long secondsToticks(long seconds)
 		{
-			long ticks = seconds * 1000 * 1000 * 10;
-			return ticks;
+			return seconds * TimeSpan.TicksPerSecond;
 		}
 
 
